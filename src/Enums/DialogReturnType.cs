@@ -1,0 +1,13 @@
+namespace QuadaRo.Update.Enums
+{
+    /// <summary>
+    /// Outcome a dialog reports back to its caller.
+    /// </summary>
+    public enum DialogReturnType
+    {
+        Preferences,
+        Install,
+        Apply,
+        RollBack,
+    }
+}

@@ -1,0 +1,11 @@
+namespace QuadaRo.Update.Enums
+{
+    /// <summary>
+    /// State an update reports to the service.
+    /// </summary>
+    public enum ReportedState
+    {
+        Available,
+        Downloaded
+    }
+}
