@@ -97,7 +97,7 @@ namespace QuadaRo.Update.Dialogs
 			int top;
 			// For any other taskbar edge, the balloon is centred on the bottom edge of the primary
 			// screen.
-			if (edge != TaskBarEdge.edgeBottom)
+			if (edge != TaskBarEdge.Bottom)
 			{
 				left = (SystemParameters.PrimaryScreenWidth - Width) / 2.0;
 				top = (int)(SystemParameters.PrimaryScreenHeight - Height);

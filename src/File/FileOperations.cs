@@ -13,6 +13,7 @@ using System.Xml.Linq;
 using QuadaRo.Update.Bits;
 using System.Diagnostics;
 using QuadaRo.Update.Error;
+using FileAttributes = System.IO.FileAttributes;
 
 namespace QuadaRo.Update.File
 {
@@ -260,7 +261,7 @@ namespace QuadaRo.Update.File
                         // The keys present in the table decide per key whether to UPDATE an
                         // existing row or INSERT a new row through the table's generated insert
                         // statement. This keeps each key to a single row.
-                        IList<string> keys = d.ExecuteStringQuery("SELECT `Key` FROM `_QuadaRo`", null);
+                        IList<string> keys = d.ExecuteStringQuery("SELECT `Key` FROM `_QuadaRo`", (Record)null);
                         if (keys != null)
                         {
                             string sql;

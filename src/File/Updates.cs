@@ -7,9 +7,6 @@ namespace QuadaRo.Update.File
     using System.Collections.Generic;
     using System.Linq;
 
-    using QuadaRo.Update.ComponentInfo;
-    using QuadaRo.Update.Interfaces;
-    using QuadaRo.Update.Message;
     using QuadaRo.Update.Service;
     using QuadaRo.Update.Services;
     internal static class Updates

@@ -11,6 +11,8 @@ using QuadaRo.Update.Utils;
 
 namespace QuadaRo.Update.Model
 {
+    using File = System.IO.File;
+
     /// <summary>
     /// Tracks background download jobs keyed by deployment version. A 200 ms timer polls each job
     /// and copies its state and progress onto the DeploymentModel.
@@ -164,7 +166,7 @@ namespace QuadaRo.Update.Model
                             // Queued with BeginInvoke, so Action changes after State is already
                             // NotAppliedDownloaded.
                             Action a = () => { item.Action = UpdateItemAction.Apply; };
-                            Dispatcher.CurrentDispatcher.BeginInvoke(a);
+                            Dispatcher.CurrentDispatcher.BeginInvoke(DispatcherPriority.Normal, a);
 
                             item.State = UpdateItemState.NotAppliedDownloaded;
                             // This flag comes from the latest Start call and applies to every
@@ -197,7 +199,7 @@ namespace QuadaRo.Update.Model
                         if (percent > -1)
                         {
                             Action a = () => { item.Progress = percent; };
-                            Dispatcher.CurrentDispatcher.BeginInvoke(a);
+                            Dispatcher.CurrentDispatcher.BeginInvoke(DispatcherPriority.Normal, a);
                             FileOperations.Log(LogLevel.Debug, $"Downloadhelper: Timer: Downloading [{percent}]");
                         }
                     }

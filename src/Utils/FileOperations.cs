@@ -11,6 +11,8 @@ using QuadaRo.Update.Services;
 
 namespace QuadaRo.Update.Utils
 {
+    using File = System.IO.File;
+
     internal static class FileOperations
     {
         public static string LogsFolder { get; set; }

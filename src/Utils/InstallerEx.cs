@@ -18,6 +18,8 @@ using View = Microsoft.Deployment.WindowsInstaller.View;
 
 namespace QuadaRo.Update.Utils
 {
+    using File = System.IO.File;
+
     public class InstallerEx
     {
         private const string FieldProductName = "TS_PROP_SHORTPRODUCTNAME";
@@ -260,7 +262,7 @@ namespace QuadaRo.Update.Utils
         {
             // This is the short version used in the default folder names. It is two components of
             // the installed product version followed by ".00".
-            _sShortVersionString = vCurrentVersion.ToString(2, true) + ".00";
+            _sShortVersionString = vCurrentVersion.ToString(2) + ".00";
 
             //If base folder path is not recorded then get it from common application data
             if (string.IsNullOrEmpty(QuadaRoBaseInstallerPath))

@@ -12,7 +12,6 @@ using System.Collections.Generic;
 using QuadaRo.Update.Enums;
 using QuadaRo.Update.Model;
 using QuadaRo.Update.Utils;
-using QuadaRo.Update.ServiceReference;
 
 namespace QuadaRo.Update.Dialogs.UserControls
 {
