@@ -1,5 +1,5 @@
 #!/bin/bash
-# Test packages for the msi.dll stand-in (stubs/msi), made with msibuild:
+# Packages for the msi.dll stand-in, made with msibuild (tests and the example use it):
 #   make-packages.sh product OUT.msi PRODUCTCODE VERSION ROOTDIR [Property=Value ...]   (ROOTDIR absolute, no ':' or '|')
 #   make-packages.sh patch OUT.msp PRODUCTCODE PATCHCODE [Name=Value ...]   (metadata, Sequence or _QuadaRo keys)
 #   make-packages.sh register STATEFILE PACKAGE.msi|PACKAGE.msp   (product installed / patch applied)
