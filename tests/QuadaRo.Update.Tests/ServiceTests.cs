@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Xml.Linq;
 using QuadaRo.Update;
+using QuadaRo.Update.Model;
 using QuadaRo.Update.Utils;
 using Xunit;
 
@@ -47,6 +48,24 @@ namespace QuadaRo.UpdateTests
             Assert.Equal(new[] { "8.8.1234.5680", "8.8.1234.5679" },
                 file.Element("Available_Updates").Elements("Update").Select(u => (string)u.Element("SequenceNo")));
             Assert.Equal("8.8.1234.5680", (string)file.Element("Downloaded_Updates").Element("Update").Element("Sequence"));
+        }
+
+        [Fact]
+        public void UpdateManagerListsInstalledDownloadedAndOfferedDeployments()
+        {
+            StartService("8.8.1234.5680", "8.8.1234.5681");
+            _installation.Register(_installation.MakePatch(_installation.Root, "8.8.1234.5679"));
+            _installation.MakePatch(_installation.PatchFolder, "8.8.1234.5680");
+            var model = new UpdateModel(new InstallerEx(Installation.ProductCode));
+
+            model.Load(1, "user");
+
+            Assert.Equal(new[]
+            {
+                "1.0.0.0 Applied Unavailable False", "8.8.1234.5679 Applied Remove True",
+                "8.8.1234.5680 NotAppliedDownloaded Apply False", "8.8.1234.5681 Available Download False"
+            }, model.Deployments.Select(d => $"{d.Sequence} {d.State} {d.Action} {d.IsCurrent}"));
+            Assert.Equal(new[] { new Version("1.0.0.0"), new Version("8.8.1234.5679") }, model.InstalledDeployment);
         }
 
         [Fact]
