@@ -121,12 +121,13 @@ namespace QuadaRo.Update
             _msg = msg;
             var view = new UpdateManagerView(_installer, _downloadHelper, groupID, userName, downloadAvailable);
             new WindowInteropHelper(view).Owner = hWnd;
-            view.ShowDialog();
-            return (int)view.ActionType;
+            // -1: the window was closed without an action.
+            return view.ShowDialog() == true ? (int)view.ActionType : -1;
         }
 
         /// <summary>
-        /// Runs without the critical-error guard: the expiry check stays in force.
+        /// Runs without the critical-error guard: the expiry check stays in force. The initial call
+        /// offers the expiry choices; a later one shows the plain expiry warning.
         /// </summary>
         public ExpireState CheckStatus(int groupID, string userName, IntPtr hWnd, bool initialCall, bool platformRunOnce)
         {
@@ -138,6 +139,13 @@ namespace QuadaRo.Update
                 case ExpireState.UpdateExpired:
                 case ExpireState.VersionExpiring:
                 case ExpireState.UpdateExpiring:
+                    if (!initialCall)
+                    {
+                        var notice = new ExpirationWarning { ExpireMode = dialog.ExpireMode, CurrentExpDate = dialog.CurrentExpDate };
+                        new WindowInteropHelper(notice).Owner = hWnd;
+                        notice.ShowDialog();
+                        break;
+                    }
                     new WindowInteropHelper(dialog).Owner = hWnd;
                     dialog.ShowDialog();
                     if (dialog.SelectedOption == ExpireOptionSelected.GotoDownload)

@@ -9,7 +9,7 @@ namespace QuadaRo.Update.Dialogs
 {
     /// <summary>
     /// The Update Manager window: the deployment list and the pre-release section. Applying,
-    /// installing or rolling back starts PatchInstaller.exe, sets ActionType and closes.
+    /// installing or rolling back starts PatchInstaller.exe, sets ActionType and ends the dialog with true.
     /// </summary>
     public partial class UpdateManagerView : Window
     {
@@ -73,7 +73,7 @@ namespace QuadaRo.Update.Dialogs
             if (prompt.LaunchPreferences)
             {
                 ActionType = DialogReturnType.Preferences;
-                Close();
+                DialogResult = true;
                 return;
             }
             Finish(DialogReturnType.Apply, "\"" + item.Path + "\"");
@@ -97,7 +97,7 @@ namespace QuadaRo.Update.Dialogs
             if (UpdateHelper.StartPatchInstaller(_installer, installerArguments))
             {
                 ActionType = actionType;
-                Close();
+                DialogResult = true;
             }
         }
     }

@@ -30,15 +30,15 @@ namespace UpdateServiceStub
             this.catalogPath = catalogPath;
         }
 
+        // The component never asks for every update; the stand-in does not offer it.
         public List<UpdateInfo> GetAllUpdates(int productId, int grouid, string username, string basebuild)
         {
-            XElement root = XElement.Load(catalogPath);
-            return root.Elements("Update").Select(ReadUpdate).Where(u => SameVersion(u.BaseBuild, basebuild)).ToList();
+            throw new NotSupportedException();
         }
 
         public List<UpdateInfo> GetAllUpdatesEx(int productId, int grouid, string username, string basebuild, string culName)
         {
-            return GetAllUpdates(productId, grouid, username, basebuild);
+            throw new NotSupportedException();
         }
 
         public List<UpdateInfo> GetLatest(int productId, int grouid, string username, string basebuild, string updatebuild)

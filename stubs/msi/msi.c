@@ -208,17 +208,6 @@ unsigned MsiViewFetch(int hview, int *hrec)
     return OK;
 }
 
-unsigned MsiViewClose(int hview)
-{
-    void *q = get(hview, H_VIEW);
-    if (!q) return E_INVALID_HANDLE;
-    GError *e = NULL;
-    libmsi_query_close(q, &e);
-    drop(&e);
-    g_object_unref(q);
-    return OK;
-}
-
 unsigned MsiViewGetColumnInfo(int hview, unsigned info, int *hrec)
 {
     void *q = get(hview, H_VIEW);
@@ -237,15 +226,6 @@ unsigned MsiRecordGetFieldCount(int h)
     void *r = get(h, H_REC);
     if (!r) return (unsigned)-1;
     unsigned n = libmsi_record_get_field_count(r);
-    g_object_unref(r);
-    return n;
-}
-
-int MsiRecordIsNull(int h, unsigned field)
-{
-    void *r = get(h, H_REC);
-    if (!r) return 1;
-    int n = libmsi_record_is_null(r, field);
     g_object_unref(r);
     return n;
 }
@@ -277,15 +257,6 @@ unsigned MsiRecordSetStringW(int h, unsigned field, const uint16_t *value)
     char *s = u8(value);
     int ok = libmsi_record_set_string(r, field, s);
     g_free(s);
-    g_object_unref(r);
-    return ok ? OK : E_INVALID_PARAMETER;
-}
-
-unsigned MsiRecordSetInteger(int h, unsigned field, int value)
-{
-    void *r = get(h, H_REC);
-    if (!r) return E_INVALID_HANDLE;
-    int ok = libmsi_record_set_int(r, field, value);
     g_object_unref(r);
     return ok ? OK : E_INVALID_PARAMETER;
 }

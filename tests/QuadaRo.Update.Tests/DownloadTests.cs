@@ -4,10 +4,14 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using System.Xml.Linq;
+using QuadaRo.Update;
 using QuadaRo.Update.Dialogs;
 using QuadaRo.Update.Enums;
+using QuadaRo.Update.IniInfo;
 using QuadaRo.Update.Model;
 using QuadaRo.Update.Utils;
+using TsShareNet;
 using Xunit;
 
 namespace QuadaRo.UpdateTests
@@ -92,6 +96,26 @@ namespace QuadaRo.UpdateTests
 
             Assert.Equal(UpdateItemState.DownloadError, item.State);
             Assert.Contains(missing, File.ReadAllText(Path.Combine(FileOperations.LogsFolder, Constants.BITS_LOG)));
+        }
+
+        [Fact]
+        public void AutomaticDownloadOfARebasedPatchRecordsItsBaseBuild()
+        {
+            // The rebased package carries its own version; the service offers it under another one.
+            string patch = _installation.MakePatch(_installation.Root, "8.8.1234.5679", "ISREBASED=True");
+            _installation.StartService(new XElement("Catalog", new XElement("Update", new XElement("Name", "Update 1"),
+                new XElement("Version", "8.8.1234.5680"), new XElement("BaseBuild", Installation.BaseVersion), new XElement("SequenceNo", "8.8.1234.5679"),
+                new XElement("GUID", new MSPFileInfo(patch).UpdateCode.ToString("B")), new XElement("DownloadURL", new Uri(patch).AbsoluteUri),
+                new XElement("IsPatch", true))).ToString());
+            var helper = new UpdateHelper();
+            helper.Init(0);
+
+            helper.CheckForUpdates(1, "user", true);
+            string updates = Path.Combine(QuadaRoEnvironment.GetFolderPath(SpecialFolder.UserSettings), "Updates", "Updates.ini");
+            Installation.PumpUntil(() => File.Exists(updates));
+            helper.Uninit();
+
+            Assert.Equal("8.8.1234.5680", new IniFile(updates).Read("8.8.1234.5679", Installation.BaseVersion));
         }
     }
 }
