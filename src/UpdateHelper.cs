@@ -187,7 +187,7 @@ namespace QuadaRo.Update
                 {
                     WorkingDirectory = installer.PatchInstallFolder,
                     UseShellExecute = false
-                });
+                }).Dispose();
                 return true;
             }
             catch (Exception e)

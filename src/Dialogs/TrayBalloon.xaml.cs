@@ -45,7 +45,7 @@ namespace QuadaRo.Update.Dialogs
 			= DependencyProperty.Register("PathGradientStopBottom", typeof(Color), typeof(TrayBalloon), new FrameworkPropertyMetadata(ColorProxy.TrayBalloonPathGradientStopBottom));
 		public Color PathGradientStopBottom
 		{
-			get { return ColorProxy.TrayBalloonPathGradientStopBottom; }
+			get { return (Color)GetValue(PathGradientStopBottomProperty); }
 			set { SetValue(PathGradientStopBottomProperty, value); }
 		}
 
@@ -53,14 +53,14 @@ namespace QuadaRo.Update.Dialogs
 			= DependencyProperty.Register("PathGradientStopUp", typeof(Color), typeof(TrayBalloon), new FrameworkPropertyMetadata(ColorProxy.TrayBalloonPathGradientStopUp));
 		public Color PathGradientStopUp
 		{
-			get { return ColorProxy.TrayBalloonPathGradientStopUp; }
+			get { return (Color)GetValue(PathGradientStopUpProperty); }
 			set { SetValue(PathGradientStopUpProperty, value); }
 		}
 		public static readonly DependencyProperty TrayBalloonTextBlockForegroundProperty
 			= DependencyProperty.Register("TrayBalloonTextBlockForeground", typeof(Brush), typeof(TrayBalloon), new FrameworkPropertyMetadata(ColorProxy.TrayBalloonTextBlockForeground));
 		public Brush TrayBalloonTextBlockForeground
 		{
-			get { return ColorProxy.TrayBalloonTextBlockForeground; }
+			get { return (Brush)GetValue(TrayBalloonTextBlockForegroundProperty); }
 			set { SetValue(TrayBalloonTextBlockForegroundProperty, value); }
 		}
 

@@ -98,11 +98,13 @@ namespace QuadaRo.Update.File
 
                 using (Session sess = Installer.OpenPackage(packagePath,true))
                 {
-                    View view = sess.Database.OpenView("SELECT * FROM `Property` WHERE `Property`='TS_PROP_THIS_VERSION'");
-                    view.Execute();
-                    Record record = view.Fetch();
-                    currentbuild = record.GetString(2);
-                    view.Close();
+                    using (View view = sess.Database.OpenView("SELECT * FROM `Property` WHERE `Property`='TS_PROP_THIS_VERSION'"))
+                    {
+                        view.Execute();
+                        Record record = view.Fetch();
+                        currentbuild = record.GetString(2);
+                        view.Close();
+                    }
                 }
             }
             catch
@@ -690,14 +692,13 @@ namespace QuadaRo.Update.File
                 {
                     tokens[tokens.Length - 1] = "Logs";
                     
-                    // The derived path is cached even when the folder does not exist. That first
-                    // call returns the ".\\" fallback, but later calls return the cached path
-                    // unchanged.
-                    pathforLogs = String.Join(new string(Path.DirectorySeparatorChar, 1), tokens);
+                    // The derived path is cached only when the folder exists; until then every call
+                    // returns the ".\\" fallback.
+                    string logsFolder = String.Join(new string(Path.DirectorySeparatorChar, 1), tokens);
 
-                    if (Directory.Exists(pathforLogs))
+                    if (Directory.Exists(logsFolder))
                     {
-                        path = pathforLogs;
+                        path = pathforLogs = logsFolder;
                     }
                 }
             }
@@ -777,7 +778,7 @@ namespace QuadaRo.Update.File
 
             if (System.IO.File.Exists(updateViewerPath))
             {
-                System.Diagnostics.Process removeCacheProcess = new Process
+                using (System.Diagnostics.Process removeCacheProcess = new Process
                 {
                     StartInfo =
                     {
@@ -785,8 +786,10 @@ namespace QuadaRo.Update.File
                         Arguments = string.Format("-g {0} -u \"{1}\"", groupID, (userName ?? string.Empty).Replace("\"", string.Empty)),
                         WorkingDirectory = ProgramFolder
                     }
-                };
-                removeCacheProcess.Start();
+                })
+                {
+                    removeCacheProcess.Start();
+                }
             }
         }
     }

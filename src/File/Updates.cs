@@ -84,9 +84,9 @@ namespace QuadaRo.Update.File
             System.Version latestServerVersion = null;
 
             // Only the first entry is examined, so the service is expected to return the newest
-            // patch first. An empty non-null list throws here. Server results for an older base
+            // patch first. An empty list counts as no updates. Server results for an older base
             // build are dropped.
-            if (latestPatches != null &&
+            if (latestPatches != null && latestPatches.Count > 0 &&
                 new System.Version(latestPatches[0].BaseBuild).Revision >= rtmBuild)
             {
                 if (latestPatches[0].IsPatch)
@@ -101,7 +101,7 @@ namespace QuadaRo.Update.File
                 }
 
                 // When the downloaded patch is already newer than anything the server offers, no
-                // server updates are reported.
+                // server updates are reported and the download is offered alone.
                 if (largestDldUpdate != null && latestServerVersion < largestDldUpdate.Sequence)
                 {
                     latestPatches = null;
@@ -113,10 +113,10 @@ namespace QuadaRo.Update.File
             }
 
             MSPFileInfo localPatchToInstall = null;
-            if (latestPatches != null)
+            if (latestPatches != null || latestServerVersion != null)
             {
-                // A local patch is only offered when the server list survived the checks above, so
-                // if the service returns nothing, nothing is installed either.
+                // A local patch is only offered when the server list survived the checks above or
+                // gave way to it, so if the service returns nothing, nothing is installed either.
                 localPatchToInstall = largestDldUpdate;
                 // A download older than the server's newest is withheld; one equal to it is kept.
                 if (localPatchToInstall != null && latestServerVersion != null &&

@@ -206,11 +206,11 @@ namespace QuadaRo.Update.Model
                 }
 
                 // The break is required because removing during enumeration would throw on the
-                // next step. At most one finished item is dropped per tick, and its _bitsGuid
-                // entry stays.
+                // next step. At most one finished item is dropped per tick, from both
+                // dictionaries, so the same version can be started again.
                 foreach (var item in _deploymentsDict.Where(o => o.Value.Progress == 100))
                 {
-                    _deploymentsDict.Remove(item.Key);
+                    Remove(item.Key);
                     break;
                 }
             }

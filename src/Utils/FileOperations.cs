@@ -183,10 +183,13 @@ namespace QuadaRo.Update.Utils
                 // stay one argument; a null name becomes "".
                 string quotedUserName = "\"" + (userName ?? string.Empty).Replace("\"", "\\\"") + "\"";
                 // launch the UpdateViewer with the args
-                new System.Diagnostics.Process { StartInfo = { FileName = fileName, 
+                using (var process = new System.Diagnostics.Process { StartInfo = { FileName = fileName, 
                     Arguments = String.Format("-g {0} -u {1}",  groupID, quotedUserName),
                     WorkingDirectory = baseDirectory 
-                } }.Start();
+                } })
+                {
+                    process.Start();
+                }
             }
         }
 

@@ -440,7 +440,7 @@ namespace QuadaRo.Update.Utils
                 }
 
                 // A local download newer than anything the server offers takes precedence, so the
-                // server list is dropped.
+                // server list is dropped and the download is offered alone.
                 if (_largestDldUpdate != null && serverUpdatesLatestSequence < _largestDldUpdate.Sequence)
                 {
                     updateInfos = null;
@@ -448,11 +448,11 @@ namespace QuadaRo.Update.Utils
             }
 
             MSPFileInfo lDU = null;
-            if (updateInfos != null)
+            if (updateInfos != null || serverUpdatesLatestSequence != null)
             {
                 lDU = _largestDldUpdate;
-                // The local download is offered alongside the server list only when it is not
-                // older than the server's newest entry.
+                // The local download is offered, alongside the server list or in its place, only
+                // when it is not older than the server's newest entry.
                 if (lDU != null && serverUpdatesLatestSequence != null)
                 {
                     if (lDU.Sequence < serverUpdatesLatestSequence)
@@ -705,12 +705,14 @@ namespace QuadaRo.Update.Utils
                 using (Session session = Installer.OpenPackage(BaseInstallerFullName, true))
                 {
                     string sql = "SELECT * FROM `Property` WHERE `Property`=?";
-                    View view = session.Database.OpenView(sql);
-                    view.Execute(new Record(property));
-                    // Column 2 is the Value column of the Property table. A missing property makes
-                    // Fetch return null, the resulting exception is caught, and null is returned.
-                    val = view.Fetch().GetString(2);
-                    view.Close();
+                    using (View view = session.Database.OpenView(sql))
+                    {
+                        view.Execute(new Record(property));
+                        // Column 2 is the Value column of the Property table. A missing property makes
+                        // Fetch return null, the resulting exception is caught, and null is returned.
+                        val = view.Fetch().GetString(2);
+                        view.Close();
+                    }
                 }
             }
             catch (Exception e)
@@ -731,10 +733,12 @@ namespace QuadaRo.Update.Utils
                 using (Session session = Installer.OpenProduct(ProductCode))
                 {
                     string sql = "SELECT * FROM `Property` WHERE `Property`=?";
-                    View view = session.Database.OpenView(sql);
-                    view.Execute(new Record(property));
-                    val = view.Fetch().GetString(2);
-                    view.Close();
+                    using (View view = session.Database.OpenView(sql))
+                    {
+                        view.Execute(new Record(property));
+                        val = view.Fetch().GetString(2);
+                        view.Close();
+                    }
                 }
             }
             catch (Exception e)

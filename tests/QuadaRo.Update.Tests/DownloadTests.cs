@@ -56,6 +56,13 @@ namespace QuadaRo.UpdateTests
             Assert.Equal(Path.Combine(_installation.PatchFolder, "update1.msp"), item.Path);
             Assert.Equal(File.ReadAllBytes(source), File.ReadAllBytes(item.Path));
             Assert.True(_downloads.DownloadCompleted);
+
+            // Once the finished job is dropped, the same version can be downloaded again.
+            Installation.PumpUntil(() => !_downloads.Contains(item.FullVersion));
+            DeploymentModel again = Item(new Uri(source).AbsoluteUri);
+            _downloads.Start(again, true);
+            Installation.PumpUntil(() => again.Action == UpdateItemAction.Apply);
+            Assert.Equal(UpdateItemState.NotAppliedDownloaded, again.State);
         }
 
         [Fact]

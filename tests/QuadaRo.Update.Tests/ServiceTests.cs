@@ -74,7 +74,18 @@ namespace QuadaRo.UpdateTests
             StartService("8.8.1234.5679");
             _installation.MakePatch(_installation.PatchFolder, "8.8.1234.5690");
 
-            Assert.Null(CheckLatest().Key);
+            var latest = CheckLatest();
+            Assert.Null(latest.Key);
+            Assert.Equal(new Version("8.8.1234.5690"), latest.Value.Sequence);
+        }
+
+        [Fact]
+        public void TheOtherVersionsCheckTakesAnEmptyServiceListAsNoUpdates()
+        {
+            StartService();
+
+            Assert.Null(QuadaRo.Update.File.Updates.CheckLatestUpdates(Installation.ProductCode, "1", "user", Installation.BaseVersion,
+                Installation.BaseVersion, Installation.RtmBuild).Key);
         }
 
         [Fact]

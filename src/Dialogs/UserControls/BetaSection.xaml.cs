@@ -1,9 +1,11 @@
 using System;
 using System.IO;
 using System.Xml;
+using System.Xaml;
 using System.Windows;
 using System.ComponentModel;
 using System.Windows.Controls;
+using System.Windows.Documents;
 
 using QuadaRo.Update.Enums;
 using QuadaRo.Update.Model;
@@ -27,13 +29,39 @@ namespace QuadaRo.Update.Dialogs.UserControls
             };
         }
 
+        /// <summary>
+        /// What the server's customized section may be made of: text, links, images and the panels
+        /// that lay them out. No other type, markup extension included, is created from it, and
+        /// no factory method is called.
+        /// </summary>
+        private static readonly Type[] CustomizedSectionTypes =
+        {
+            typeof(Grid), typeof(RowDefinition), typeof(ColumnDefinition), typeof(StackPanel), typeof(WrapPanel), typeof(DockPanel),
+            typeof(Border), typeof(TextBlock), typeof(Label), typeof(Image), typeof(Run), typeof(Span), typeof(Bold), typeof(Italic),
+            typeof(Underline), typeof(Hyperlink), typeof(LineBreak)
+        };
+
         private void CustomizeBetaSection()
         {
             try
             {
                 if (CustomizedSection.Length > 10)
                 {
-                    Object obj = System.Windows.Markup.XamlReader.Load(System.Xml.XmlReader.Create(new StringReader(CustomizedSection)));
+                    var nodes = new XamlNodeList(System.Windows.Markup.XamlReader.GetWpfSchemaContext());
+                    using (var reader = new XamlXmlReader(System.Xml.XmlReader.Create(new StringReader(CustomizedSection)), nodes.Writer.SchemaContext))
+                    {
+                        while (reader.Read())
+                        {
+                            if ((reader.NodeType == XamlNodeType.StartObject && Array.IndexOf(CustomizedSectionTypes, reader.Type.UnderlyingType) < 0) ||
+                                (reader.NodeType == XamlNodeType.StartMember && reader.Member == XamlLanguage.FactoryMethod))
+                            {
+                                throw new XamlParseException(reader.Type?.Name ?? reader.Member.Name);
+                            }
+                            nodes.Writer.WriteNode(reader);
+                        }
+                    }
+                    nodes.Writer.Close();
+                    Object obj = System.Windows.Markup.XamlReader.Load(nodes.GetReader());
                     _customgrid.Children.Add((UIElement)obj);
                 }
             }
@@ -97,7 +125,8 @@ namespace QuadaRo.Update.Dialogs.UserControls
         {
             Uri url = e.Uri;
 
-            if (url != null && url.IsAbsoluteUri)
+            // The links come with the server's section, so only web pages are opened.
+            if (url != null && url.IsAbsoluteUri && (url.Scheme == Uri.UriSchemeHttp || url.Scheme == Uri.UriSchemeHttps))
             {
                 System.Diagnostics.Process.Start(url.ToString());
             }
@@ -111,6 +140,7 @@ namespace QuadaRo.Update.Dialogs.UserControls
             if (item.Action == UpdateItemAction.Download || item.Action == UpdateItemAction.RetryDownload)
             {
                 item.Progress = 0;
+                item.PropertyChanged -= ItemPropertyChanged;
                 item.PropertyChanged += ItemPropertyChanged;
 
                 DownloadHelper.Start(item, false);

@@ -82,6 +82,7 @@ namespace QuadaRo.Update.Dialogs.UserControls
                 Button button = (Button)popup.FindName("popupclose");
                 button.Focus();
 
+                popup.KeyUp -= new KeyEventHandler(p_KeyUp);
                 popup.KeyUp += new KeyEventHandler(p_KeyUp);
             }
             catch (Exception ex)
@@ -187,6 +188,7 @@ namespace QuadaRo.Update.Dialogs.UserControls
             if (item.Action == UpdateItemAction.Download || item.Action == UpdateItemAction.RetryDownload)
             {
                 item.Progress = 0;
+                item.PropertyChanged -= item_PropertyChanged;
                 item.PropertyChanged += item_PropertyChanged;
 
                 DownloadHelper.Start(item, false);
