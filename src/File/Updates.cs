@@ -113,7 +113,7 @@ namespace QuadaRo.Update.File
             }
 
             MSPFileInfo localPatchToInstall = null;
-            if (latestPatches != null || latestServerVersion != null)
+            if (latestServerVersion != null)
             {
                 // A local patch is only offered when the server list survived the checks above or
                 // gave way to it, so if the service returns nothing, nothing is installed either.

@@ -448,7 +448,7 @@ namespace QuadaRo.Update.Utils
             }
 
             MSPFileInfo lDU = null;
-            if (updateInfos != null || serverUpdatesLatestSequence != null)
+            if (serverUpdatesLatestSequence != null)
             {
                 lDU = _largestDldUpdate;
                 // The local download is offered, alongside the server list or in its place, only
