@@ -26,12 +26,12 @@ namespace QuadaRo.Update.Dialogs
 			SourceInitialized += TrayBalloon_SourceInitialized;
 
 			closeStoryBoardCompleted = false;
-			showUpdateManger = false;
+			showUpdateManager = false;
 			AllowShowUpdateManager = true;
 		}
 
 		bool closeStoryBoardCompleted;
-		bool showUpdateManger;
+		bool showUpdateManager;
 
 		public static readonly DependencyProperty BalloonTextProperty
 			= DependencyProperty.Register("BalloonText", typeof(string), typeof(TrayBalloon), new FrameworkPropertyMetadata("Some default text"));
@@ -91,8 +91,8 @@ namespace QuadaRo.Update.Dialogs
 		{
 			TaskBarEdge edge;
 			RECT taskBarRect;
-			bool TaskBarAutoHide;
-			PlatformInterop.GetTaskBarInfo(out edge, out taskBarRect, out TaskBarAutoHide);
+			bool taskBarAutoHide;
+			PlatformInterop.GetTaskBarInfo(out edge, out taskBarRect, out taskBarAutoHide);
 			double left;
 			int top;
 			// For any other taskbar edge, the balloon is centred on the bottom edge of the primary
@@ -105,7 +105,7 @@ namespace QuadaRo.Update.Dialogs
 			else
 			{
 				left = taskBarRect.left + (taskBarRect.right - taskBarRect.left - Width) / 2.0;
-				top = (TaskBarAutoHide ? taskBarRect.bottom : taskBarRect.top) - (int)Height;
+				top = (taskBarAutoHide ? taskBarRect.bottom : taskBarRect.top) - (int)Height;
 			}
 			Left = (int)left - 1;
 			Top = top - 1;
@@ -117,7 +117,7 @@ namespace QuadaRo.Update.Dialogs
 			{
 				// Set before the fade starts so that the Completed handler knows to signal the
 				// platform.
-				showUpdateManger = true;
+				showUpdateManager = true;
 				if (!closeStoryBoardCompleted)
 				{
 					Storyboard story2 = FindResource("Storyboard2") as Storyboard;
@@ -191,7 +191,7 @@ namespace QuadaRo.Update.Dialogs
 			{
 				closeStoryBoardCompleted = true;
 				Close();
-				if (showUpdateManger && AllowShowUpdateManager)
+				if (showUpdateManager && AllowShowUpdateManager)
 				{
 					// Looks for the first window class, then the second one. If neither window
 					// exists, no message is sent and nothing is reported.

@@ -19,7 +19,7 @@ namespace QuadaRo.Update.File
 {
     static class FileOperations
     {
-        private const string jic = ".\\";
+        private const string CurrentFolder = ".\\";
         static string slogfolder;
         public static string LogsFolder
         {
@@ -456,10 +456,10 @@ namespace QuadaRo.Update.File
 
                 System.IO.File.Copy(from, to, true);
 
-                string from1 = Path.Combine(ProgramFolder, "Microsoft.Deployment.WindowsInstaller.dll");
-                string to1 = Path.Combine(PatchInstallFolder, "Microsoft.Deployment.WindowsInstaller.dll");
+                string fromMsi = Path.Combine(ProgramFolder, "Microsoft.Deployment.WindowsInstaller.dll");
+                string toMsi = Path.Combine(PatchInstallFolder, "Microsoft.Deployment.WindowsInstaller.dll");
 
-                System.IO.File.Copy(from1, to1, true);
+                System.IO.File.Copy(fromMsi, toMsi, true);
 
                 result = true;
             }
@@ -553,7 +553,7 @@ namespace QuadaRo.Update.File
         /// </summary>
         public static HashSet<Guid> loadGuids(string file)
         {
-            HashSet<Guid> g = new HashSet<Guid>();
+            HashSet<Guid> result = new HashSet<Guid>();
             // read the file
             if (System.IO.File.Exists(file))
             {
@@ -562,12 +562,12 @@ namespace QuadaRo.Update.File
                 var guids = from p in updates
                             select new Guid((string)p.Attribute("Guid"));
 
-                foreach (Guid gd in guids)
+                foreach (Guid guid in guids)
                 {
-                    g.Add(gd);
+                    result.Add(guid);
                 }
             }
-            return g;
+            return result;
         }
 
         public static void WriteAvailableUpdatesFile(string file, List<UpdateInfo> servers, MSPFileInfo local,bool badCurrentBuild)
@@ -678,7 +678,7 @@ namespace QuadaRo.Update.File
         {
             // ".\\" is relative, so it resolves against the process working directory, not the
             // program folder.
-            string path = jic;
+            string path = CurrentFolder;
 
             if (string.IsNullOrEmpty(pathforLogs))
             {
@@ -748,21 +748,21 @@ namespace QuadaRo.Update.File
         /// </summary>
         public static string GetInstallDownloadFolder(string productCode, string versionFilter, string rtm)
         {
-            string path = jic;
+            string path = CurrentFolder;
 
             try
             {
                 string folder = GetCommonInstallsFolder(productCode);
                 if (!string.IsNullOrEmpty(folder))
                 {
-                    string folder1 = Path.Combine(folder, versionFilter);
-                    string folder2 = Path.Combine(folder1, rtm);
+                    string versionFolder = Path.Combine(folder, versionFilter);
+                    string rtmFolder = Path.Combine(versionFolder, rtm);
 
-                    if (!Directory.Exists(folder2))
+                    if (!Directory.Exists(rtmFolder))
                     {
-                        Directory.CreateDirectory(folder2);
+                        Directory.CreateDirectory(rtmFolder);
                     }
-                    path = folder2;
+                    path = rtmFolder;
                 }
             }
             catch
@@ -778,7 +778,7 @@ namespace QuadaRo.Update.File
 
             if (System.IO.File.Exists(updateViewerPath))
             {
-                using (System.Diagnostics.Process removeCacheProcess = new Process
+                using (System.Diagnostics.Process updateViewerProcess = new Process
                 {
                     StartInfo =
                     {
@@ -788,7 +788,7 @@ namespace QuadaRo.Update.File
                     }
                 })
                 {
-                    removeCacheProcess.Start();
+                    updateViewerProcess.Start();
                 }
             }
         }

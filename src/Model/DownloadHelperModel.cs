@@ -74,18 +74,18 @@ namespace QuadaRo.Update.Model
             char[] buffer = new char[0x40];         //Imports return char* GUID of bits download job.
             // The target is the last URL segment under the patch folder, e.g. .../patches/p1.exe
             // becomes PatchInstallFolder\p1.exe. TimerTick rebuilds the same path.
-            var installDirectory = Path.Combine(_installerEx.PatchInstallFolder, item.URL.Segments[item.URL.Segments.Length - 1]);
+            var downloadPath = Path.Combine(_installerEx.PatchInstallFolder, item.URL.Segments[item.URL.Segments.Length - 1]);
             var jobDescription = BitsManager.GetBITSJobDescription(item.GUID, item.FullVersion);
             FileOperations.Log(LogLevel.Info, $"DownloadURL:{item.URL}");
             // On failure nothing is tracked and the item's state is left unchanged.
-            if (BitsManager.TSPatchDownload(buffer, buffer.Length, item.URL.ToString(), installDirectory, jobDescription, true))
+            if (BitsManager.TSPatchDownload(buffer, buffer.Length, item.URL.ToString(), downloadPath, jobDescription, true))
             {
-                var strGuid = Utility.StringFromCharBuffer(buffer);
+                var jobGuid = Utility.StringFromCharBuffer(buffer);
                 _deploymentsDict.Add(item.FullVersion, item);
-                _bitsGuid.Add(item.FullVersion, strGuid);
+                _bitsGuid.Add(item.FullVersion, jobGuid);
 
                 // Only Active and Error are handled here; any other state is left for the timer.
-                var bitsJobState = (BitsJobState)BitsManager.TSPatchStatus(strGuid);
+                var bitsJobState = (BitsJobState)BitsManager.TSPatchStatus(jobGuid);
 
                 if (bitsJobState == BitsJobState.Active)
                 {
@@ -95,8 +95,8 @@ namespace QuadaRo.Update.Model
 
                 if (bitsJobState == BitsJobState.Error)
                 {
-                    FileOperations.LogPatchError(strGuid, item.URL.ToString());
-                    BitsManager.TSPatchDownloadCancel(strGuid);
+                    FileOperations.LogPatchError(jobGuid, item.URL.ToString());
+                    BitsManager.TSPatchDownloadCancel(jobGuid);
                     item.State = UpdateItemState.DownloadError;
                 }
             }
@@ -149,19 +149,19 @@ namespace QuadaRo.Update.Model
                 foreach (var vKey in _deploymentsDict.Keys)
                 {
                     var item = _deploymentsDict[vKey];
-                    var resp = _bitsGuid[vKey];
-                    var bitsJobState = (BitsJobState)BitsManager.TSPatchStatus(resp);
+                    var jobGuid = _bitsGuid[vKey];
+                    var bitsJobState = (BitsJobState)BitsManager.TSPatchStatus(jobGuid);
 
                     FileOperations.Log(LogLevel.Info, $"Job<==>{item.Name}");
                     FileOperations.Log(LogLevel.Debug, $"DownloadHelper state: {bitsJobState.ToString()}");
 
                     if (bitsJobState == BitsJobState.Transferred)
                     {
-                        if (BitsManager.TSPatchFinalize(resp))
+                        if (BitsManager.TSPatchFinalize(jobGuid))
                         {
                             FileOperations.Log(LogLevel.Debug, $"Downloadhelper: Timer: TSPatchFinalize");
-                            var installDirectory = Path.Combine(_installerEx.PatchInstallFolder, item.URL.Segments[item.URL.Segments.Length - 1]);
-                            item.Path = installDirectory;
+                            var downloadPath = Path.Combine(_installerEx.PatchInstallFolder, item.URL.Segments[item.URL.Segments.Length - 1]);
+                            item.Path = downloadPath;
                             item.Progress = 100;
                             // Queued with BeginInvoke, so Action changes after State is already
                             // NotAppliedDownloaded.
@@ -175,15 +175,15 @@ namespace QuadaRo.Update.Model
                             {
                                 DownloadCompleted = true;
                                 CurrentDownloaded = item;
-                                CheckForUpdateforRebase?.Invoke(installDirectory);
+                                CheckForUpdateforRebase?.Invoke(downloadPath);
                             }
                         }
                     }
                     else if (bitsJobState == BitsJobState.Error)
                     {
                         item.State = UpdateItemState.DownloadError;
-                        FileOperations.LogPatchError(resp, item.URL.ToString());
-                        BitsManager.TSPatchDownloadCancel(resp);
+                        FileOperations.LogPatchError(jobGuid, item.URL.ToString());
+                        BitsManager.TSPatchDownloadCancel(jobGuid);
                     }
                     else if (bitsJobState == BitsJobState.Active)
                     {
@@ -193,7 +193,7 @@ namespace QuadaRo.Update.Model
 
                     if (item.State == UpdateItemState.Downloading)
                     {
-                        var percent = BitsManager.TSPatchDLProgress(resp);
+                        var percent = BitsManager.TSPatchDLProgress(jobGuid);
                         // A negative value means no progress was reported, so the previous
                         // Progress is kept.
                         if (percent > -1)

@@ -20,10 +20,10 @@ namespace QuadaRo.Update.Utils
 
         public static string GetLogDateTimePart()
         {
-            DateTime Now = DateTime.Now;
+            DateTime now = DateTime.Now;
             // Example: 5 March 2024 at 14:07:09 gives "5_March_2024_14.07.09.log"; the month name
             // follows the current culture.
-            return Now.Date.Day + "_" + Now.Date.ToString("MMMM") + "_" + Now.Date.Year.ToString() + "_" + Now.ToString("HH.mm.ss") + ".log";
+            return now.Date.Day + "_" + now.Date.ToString("MMMM") + "_" + now.Date.Year.ToString() + "_" + now.ToString("HH.mm.ss") + ".log";
         }
 
         public static void LogPatchError(string jobGuid, string path)
@@ -90,11 +90,11 @@ namespace QuadaRo.Update.Utils
             else
             {
                 // First write creates the Updates root holding the single new entry.
-                XElement update1 = new XElement("Updates");
+                XElement updates = new XElement("Updates");
                 XElement update = new XElement("Update", new XAttribute("Guid", updateGuid));
-                update1.Add(update);
-                update1.Save(file, SaveOptions.DisableFormatting);
-                update1.Save(file, SaveOptions.DisableFormatting);
+                updates.Add(update);
+                updates.Save(file, SaveOptions.DisableFormatting);
+                updates.Save(file, SaveOptions.DisableFormatting);
             }
         }
 
@@ -106,8 +106,8 @@ namespace QuadaRo.Update.Utils
                 var xDoc = XDocument.Load(file, LoadOptions.PreserveWhitespace);
                 // A Guid attribute that is missing or not a valid GUID makes the Guid constructor
                 // throw; duplicates collapse in the set.
-                var gds = xDoc.Element("Updates").Elements("Update").Select(p => new Guid((string)p.Attribute("Guid")));
-                foreach (Guid guid in gds)
+                var fileGuids = xDoc.Element("Updates").Elements("Update").Select(p => new Guid((string)p.Attribute("Guid")));
+                foreach (Guid guid in fileGuids)
                     guids.Add(guid);
             }
             return guids;

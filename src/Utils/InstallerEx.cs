@@ -26,7 +26,7 @@ namespace QuadaRo.Update.Utils
         private const string FieldBaseVersion = "TS_PROP_THIS_VERSION";
         private const string FieldPatchInstallFolder = "TS_DATA_VERSIONED_PATCHES";
         private const string FieldBaseFolder = "TS_DATA_VERSIONED_INSTALL";
-        private const string PathSeperator = ".\\";
+        private const string CurrentFolder = ".\\";
 
         private readonly SortedDictionary<Version, MSPFileInfo> _downloadedUpdates =
             new SortedDictionary<Version, MSPFileInfo>();
@@ -447,22 +447,22 @@ namespace QuadaRo.Update.Utils
                 }
             }
 
-            MSPFileInfo lDU = null;
+            MSPFileInfo localPatchToInstall = null;
             if (serverUpdatesLatestSequence != null)
             {
-                lDU = _largestDldUpdate;
+                localPatchToInstall = _largestDldUpdate;
                 // The local download is offered, alongside the server list or in its place, only
                 // when it is not older than the server's newest entry.
-                if (lDU != null && serverUpdatesLatestSequence != null)
+                if (localPatchToInstall != null && serverUpdatesLatestSequence != null)
                 {
-                    if (lDU.Sequence < serverUpdatesLatestSequence)
+                    if (localPatchToInstall.Sequence < serverUpdatesLatestSequence)
                     {
-                        lDU = null;
+                        localPatchToInstall = null;
                     }
                 }
             }
 
-            return new KeyValuePair<List<UpdateInfo>, MSPFileInfo>(updateInfos != null ? updateInfos : null, lDU);
+            return new KeyValuePair<List<UpdateInfo>, MSPFileInfo>(updateInfos != null ? updateInfos : null, localPatchToInstall);
         }
 
         /// <summary>
@@ -611,9 +611,9 @@ namespace QuadaRo.Update.Utils
             {
                 // This expects GetInstalledUpdates to have run. GetApplicableLocalPatch calls it
                 // first.
-                Version lastInsallPatch = _installedUpdates.Keys.LastOrDefault();
+                Version lastInstalledPatch = _installedUpdates.Keys.LastOrDefault();
                 Version lastDldPatch = _downloadedUpdates.Keys.Last();
-                if (lastInsallPatch == null || lastDldPatch > lastInsallPatch)
+                if (lastInstalledPatch == null || lastDldPatch > lastInstalledPatch)
                 {
                     return _downloadedUpdates[lastDldPatch];
                 }
@@ -642,7 +642,7 @@ namespace QuadaRo.Update.Utils
         {
             // The default ".\" resolves against the process's current directory. It is replaced
             // whenever the dedicated log folder exists.
-            string sLogFolderPath = PathSeperator; // relative to ProgramFolder
+            string sLogFolderPath = CurrentFolder;
 
             string sNewLocFolderPath = QuadaRoEnvironment.GetFolderPath(SpecialFolder.PatchLogsFolder);
             

@@ -168,19 +168,19 @@ namespace QuadaRo.Update.Dialogs.UserControls
         /// </summary>
         private void ItemPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            DeploymentModel bdManager = (DeploymentModel)sender;
+            DeploymentModel deployment = (DeploymentModel)sender;
 
             // When download progress is complete next step can be executed.
-            if (bdManager.Action == UpdateItemAction.Apply)
+            if (deployment.Action == UpdateItemAction.Apply)
             {
-                bdManager.PropertyChanged -= ItemPropertyChanged; //In case that the download is retried. To avoid 2 or more events.
+                deployment.PropertyChanged -= ItemPropertyChanged; //In case that the download is retried. To avoid 2 or more events.
 
                 if (WindowParent.ActionType == DialogReturnType.Install)
                 {
-                    WindowParent.PrepareToStartInstall(bdManager);
+                    WindowParent.PrepareToStartInstall(deployment);
                     return;
                 }
-                WindowParent.PrepareToApplyPatch(bdManager);
+                WindowParent.PrepareToApplyPatch(deployment);
             }
         }
 

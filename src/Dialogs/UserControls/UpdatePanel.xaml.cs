@@ -23,7 +23,7 @@ namespace QuadaRo.Update.Dialogs.UserControls
 		public event PropertyChangedEventHandler PropertyChanged;
 
         private UpdateItemList _deployments;
-        private VersionList _installedDict;
+        private VersionList _installedDeployment;
 
         /// >
         /// Constructor
@@ -58,12 +58,12 @@ namespace QuadaRo.Update.Dialogs.UserControls
 
         public VersionList InstalledDeployment
         {
-            get { return _installedDict; }
+            get { return _installedDeployment; }
             set
             {
-                if (value != _installedDict)
+                if (value != _installedDeployment)
                 {
-                    _installedDict = value;
+                    _installedDeployment = value;
                     OnPropertyChanged("InstalledDeployment");
                 }
             }
@@ -82,8 +82,8 @@ namespace QuadaRo.Update.Dialogs.UserControls
                 Button button = (Button)popup.FindName("popupclose");
                 button.Focus();
 
-                popup.KeyUp -= new KeyEventHandler(p_KeyUp);
-                popup.KeyUp += new KeyEventHandler(p_KeyUp);
+                popup.KeyUp -= new KeyEventHandler(popup_KeyUp);
+                popup.KeyUp += new KeyEventHandler(popup_KeyUp);
             }
             catch (Exception ex)
             {
@@ -91,7 +91,7 @@ namespace QuadaRo.Update.Dialogs.UserControls
             }
         }
 
-        private void p_KeyUp(object sender, KeyEventArgs e)
+        private void popup_KeyUp(object sender, KeyEventArgs e)
         {
             if (e.Key == Key.Escape)
             {
@@ -107,7 +107,7 @@ namespace QuadaRo.Update.Dialogs.UserControls
                 popup.IsOpen = false;
 
 
-                popup.KeyUp -= new KeyEventHandler(p_KeyUp);
+                popup.KeyUp -= new KeyEventHandler(popup_KeyUp);
             }
             catch (Exception ex)
             {
