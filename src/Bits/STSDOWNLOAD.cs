@@ -1,4 +1,3 @@
-#define ENABLE_CODE_CHECKS
 namespace QuadaRo.Update.Bits
 {
     using System.Runtime.InteropServices;

@@ -392,9 +392,8 @@ namespace QuadaRo.Update.File
                     }
                 }
             }
-            catch (Exception xcept)
+            catch
             {
-                string text = xcept.Message;
             }
         }
 
@@ -478,7 +477,7 @@ namespace QuadaRo.Update.File
             // name follows the current culture.
             string file = curDate.Date.Day
                 + "_" + curDate.Date.ToString("MMMM") // date time format accepts capital M for month
-                + "_" + curDate.Date.Year.ToString()
+                + "_" + curDate.Date.Year
                 + "_" + curDate.ToString("HH.mm.ss")
                 + ".log";
 
@@ -540,9 +539,6 @@ namespace QuadaRo.Update.File
                 XElement content = new XElement("Update", new XAttribute("Guid", updateGuid));
                 doc.Add(content);
 
-                doc.Save(file, SaveOptions.DisableFormatting);
-
-                // create this file & add the patch guid
                 doc.Save(file, SaveOptions.DisableFormatting);
             }
         }

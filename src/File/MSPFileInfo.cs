@@ -119,7 +119,7 @@ namespace QuadaRo.Update.File
 					Description = description[0];
 					var removalAllowed = package.ExecuteIntegerQuery("SELECT Value FROM MsiPatchMetadata WHERE Property='AllowRemoval'");
 					// Any nonzero AllowRemoval value means the patch can be uninstalled.
-					Removable = removalAllowed[0] == 0 ? false : true;
+					Removable = removalAllowed[0] != 0;
 					// Only the first MsiPatchSequence row is used, and its text must parse as a
 					// System.Version.
 					var sequence = package.ExecuteStringQuery("SELECT Sequence FROM MsiPatchSequence");
@@ -188,7 +188,7 @@ namespace QuadaRo.Update.File
 										// Only the first character is compared, so "True", "true"
 										// and "t" all count as set; an empty value throws and ends
 										// the custom-table block.
-										IsBad = value[0].ToLower()[0] == 't'; ; //"True" "False"
+										IsBad = value[0].ToLower()[0] == 't'; //"True" "False"
 									}
 								}
 
@@ -197,7 +197,7 @@ namespace QuadaRo.Update.File
 									var value = package.ExecuteStringQuery("SELECT `Value` FROM `_QuadaRo` WHERE `Key` = 'ISCRITICAL'");
 									if(value != null)
 									{
-										IsCritical = value[0].ToLower()[0] == 't'; ; //"True" "False"
+										IsCritical = value[0].ToLower()[0] == 't'; //"True" "False"
 									}
 								}
 

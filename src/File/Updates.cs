@@ -119,8 +119,7 @@ namespace QuadaRo.Update.File
                 // gave way to it, so if the service returns nothing, nothing is installed either.
                 localPatchToInstall = largestDldUpdate;
                 // A download older than the server's newest is withheld; one equal to it is kept.
-                if (localPatchToInstall != null && latestServerVersion != null &&
-                    localPatchToInstall.Sequence < latestServerVersion)
+                if (localPatchToInstall != null && localPatchToInstall.Sequence < latestServerVersion)
                 {
                     localPatchToInstall = null;
                 }
@@ -128,11 +127,7 @@ namespace QuadaRo.Update.File
                 
             
 
-            KeyValuePair<List<UpdateInfo>, MSPFileInfo> returnValue = new KeyValuePair<List<UpdateInfo>, MSPFileInfo>(
-                latestPatches != null ? latestPatches : null,
-                localPatchToInstall);
-
-            return returnValue;
+            return new KeyValuePair<List<UpdateInfo>, MSPFileInfo>(latestPatches, localPatchToInstall);
 
         }
 

@@ -153,13 +153,13 @@ namespace QuadaRo.Update.Model
                     var bitsJobState = (BitsJobState)BitsManager.TSPatchStatus(jobGuid);
 
                     FileOperations.Log(LogLevel.Info, $"Job<==>{item.Name}");
-                    FileOperations.Log(LogLevel.Debug, $"DownloadHelper state: {bitsJobState.ToString()}");
+                    FileOperations.Log(LogLevel.Debug, $"DownloadHelper state: {bitsJobState}");
 
                     if (bitsJobState == BitsJobState.Transferred)
                     {
                         if (BitsManager.TSPatchFinalize(jobGuid))
                         {
-                            FileOperations.Log(LogLevel.Debug, $"Downloadhelper: Timer: TSPatchFinalize");
+                            FileOperations.Log(LogLevel.Debug, "Downloadhelper: Timer: TSPatchFinalize");
                             var downloadPath = Path.Combine(_installerEx.PatchInstallFolder, item.URL.Segments[item.URL.Segments.Length - 1]);
                             item.Path = downloadPath;
                             item.Progress = 100;

@@ -23,7 +23,7 @@ namespace QuadaRo.Update.Utils
             DateTime now = DateTime.Now;
             // Example: 5 March 2024 at 14:07:09 gives "5_March_2024_14.07.09.log"; the month name
             // follows the current culture.
-            return now.Date.Day + "_" + now.Date.ToString("MMMM") + "_" + now.Date.Year.ToString() + "_" + now.ToString("HH.mm.ss") + ".log";
+            return now.Date.Day + "_" + now.Date.ToString("MMMM") + "_" + now.Date.Year + "_" + now.ToString("HH.mm.ss") + ".log";
         }
 
         public static void LogPatchError(string jobGuid, string path)
@@ -58,17 +58,15 @@ namespace QuadaRo.Update.Utils
                 {
                     using (StreamWriter stream = new StreamWriter(Path.Combine(FileOperations.LogsFolder, "Updates.log"), true))
                     {
-                        stream.WriteLine("{0}:Level:[{1}]==>{2}", DateTime.Now, level.ToString(), sErrorMsg);
+                        stream.WriteLine("{0}:Level:[{1}]==>{2}", DateTime.Now, level, sErrorMsg);
                         stream.Close();
                     }
                 }
             }
-            catch (Exception exception)
+            catch (Exception)
             {
                 // Logging failures, such as an unset LogsFolder or a locked file, are swallowed so
                 // callers never fail because of the log.
-                Exception error = exception;
-                var SomethigTogetRidOfWarning = error.Message;
             }
         }
 
@@ -93,7 +91,6 @@ namespace QuadaRo.Update.Utils
                 XElement updates = new XElement("Updates");
                 XElement update = new XElement("Update", new XAttribute("Guid", updateGuid));
                 updates.Add(update);
-                updates.Save(file, SaveOptions.DisableFormatting);
                 updates.Save(file, SaveOptions.DisableFormatting);
             }
         }

@@ -453,7 +453,7 @@ namespace QuadaRo.Update.Utils
                 localPatchToInstall = _largestDldUpdate;
                 // The local download is offered, alongside the server list or in its place, only
                 // when it is not older than the server's newest entry.
-                if (localPatchToInstall != null && serverUpdatesLatestSequence != null)
+                if (localPatchToInstall != null)
                 {
                     if (localPatchToInstall.Sequence < serverUpdatesLatestSequence)
                     {
@@ -462,7 +462,7 @@ namespace QuadaRo.Update.Utils
                 }
             }
 
-            return new KeyValuePair<List<UpdateInfo>, MSPFileInfo>(updateInfos != null ? updateInfos : null, localPatchToInstall);
+            return new KeyValuePair<List<UpdateInfo>, MSPFileInfo>(updateInfos, localPatchToInstall);
         }
 
         /// <summary>

@@ -26,14 +26,12 @@ namespace QuadaRo.Update.Utils
             var ret = true;
             try
             {
-                var keyName = registryKey.ToString();
-                if (keyName == "HKEY_CURRENT_USER")
+                if (registryKey == "HKEY_CURRENT_USER")
                 {
                     CurrentKey = Registry.CurrentUser.CreateSubKey(key);
                 }
                 else
                 {
-                    ret = false;
                     return false;
                 }
             }
@@ -52,8 +50,7 @@ namespace QuadaRo.Update.Utils
             var ret = true;
             try
             {
-                var keyName = registryKey.ToString();
-                switch (keyName)
+                switch (registryKey)
                 {
                     case "HKEY_LOCAL_MACHINE":
                         CurrentKey = Registry.LocalMachine.OpenSubKey(key, writeToKey);
