@@ -78,7 +78,7 @@ namespace QuadaRo.Update.File
             // Do this to cache this information
             GetApplicableLocalPatch(productCode, rtmBuild);
             // Throws FormatException if groupId is not numeric.
-            ServiceHelper client = new ServiceHelper(10, Convert.ToInt32(groupId), userName, versionFilter);
+            ServiceHelper client = new ServiceHelper(Utils.Constants.ProductId, Convert.ToInt32(groupId), userName, versionFilter);
             List<UpdateInfo> latestPatches = client.GetLatestPatches(currentVersion);
 
             System.Version latestServerVersion = null;

@@ -394,7 +394,7 @@ namespace QuadaRo.Update.Utils
             GetApplicableLocalPatch(productCode, rtmBuild);
             IniFile pInfo = new IniFile(PatchingIniPath);
             bool hideUpdatesAfterPatch = pInfo.GetBoolean("Patching", "HideUpdatesAfterPatch");
-            ServiceHelper serviceHelper = new ServiceHelper(10, System.Convert.ToInt32(groupId),
+            ServiceHelper serviceHelper = new ServiceHelper(Constants.ProductId, System.Convert.ToInt32(groupId),
                                                     userName, baseVersion);
             List<UpdateInfo> updateInfos = serviceHelper.GetLatestPatches(currentVersion);
 
